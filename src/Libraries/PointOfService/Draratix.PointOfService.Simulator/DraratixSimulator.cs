@@ -65,8 +65,10 @@ namespace Draratix.PointOfService
         {
             bOpened = bClaimed = bEnabled = false;
 
-            // stub
-            occ = null;
+            occ = new OPOSCashChanger();
+            occ.DataEvent += OnDataEvent;
+            occ.StatusUpdateEvent += OnStatusUpdateEvent;
+            occ.DirectIOEvent += OnDirectIOEvent;
         }
 
         private void DraratixDestructor()
@@ -940,6 +942,16 @@ namespace Draratix.PointOfService
             MustBeOpened();
             ThrowIfError((ErrorCode)occ.ClaimDevice(timeout));
             bClaimed = true;
+        }
+
+        /// <summary>
+        /// Opens the device.
+        /// </summary>
+        public override void Open()
+        {
+            MustBeClosed();
+            ThrowIfError((ErrorCode)occ.Open(cOPOSServiceObjectLogicalName));
+            bOpened = true;
         }
 
         /// <summary>
