@@ -414,13 +414,13 @@ namespace OposCashChanger_1_11_Lib
                 foreach (string item in parts[t].Split(',', StringSplitOptions.RemoveEmptyEntries))
                 {
                     string[] vc = item.Split(':');
+                    int i = t < 2 && vc.Length == 2 && int.TryParse(vc[0], out int value) ? Array.IndexOf(units[t], value) : -1;
                     if (t == 1 && stackerCollected && item == "STACKER:COLLECTED")
                         items.Add((1, -1, 0));
-                    else if (t > 1 || vc.Length != 2 || !int.TryParse(vc[0], out int value) || Array.IndexOf(units[t], value) < 0
-                             || !int.TryParse(vc[1], out int n) || n < 0)
+                    else if (i < 0 || !int.TryParse(vc[1], out int n) || n < 0)
                         return null;
                     else
-                        items.Add((t, Array.IndexOf(units[t], value), n));
+                        items.Add((t, i, n));
                 }
             return items;
         }
