@@ -169,6 +169,7 @@ namespace Draratix.PointOfService.Tests
             so.AdjustCashCounts(new[] { Bill(-1, 0) });
             Assert.Equal("100:2,1000:3", Held(so));
             Assert.Equal(ErrorCode.Illegal, Fails(() => so.DirectIO(9, 0, "")));
+            Assert.Equal(ErrorCode.Illegal, Fails(() => so.DirectIO(9, 0, null)));
         }
 
         [Fact]

@@ -1008,7 +1008,8 @@ namespace Draratix.PointOfService
 
                 default:
                 {
-                    sobj = obj.ToString();
+                    if (obj != null)
+                        sobj = obj.ToString();
                     ThrowIfError((ErrorCode)occ.DirectIO(command,ref data, ref sobj));
                     return new DirectIOData(data, sobj);
                 }
