@@ -216,7 +216,10 @@ namespace Draratix.PointOfService
             for (int i2 = 0; i2 < billLen; i2++)
             {
                 strCCs = billItems[i2].Split(':');
-                cc[index] = new CashCount(CashCountType.Bill, Int32.Parse(strCCs[0]), Int32.Parse(strCCs[1]));
+                if (billItems[i2] == cSTACKERCOLLECTED_STRINGOPOS)
+                    cc[index] = new CashCount(CashCountType.Bill, cSTACKERCOLLECTED_BILLVALUE, 0);
+                else
+                    cc[index] = new CashCount(CashCountType.Bill, Int32.Parse(strCCs[0]), Int32.Parse(strCCs[1]));
                 index++;
             }
             return cc;
