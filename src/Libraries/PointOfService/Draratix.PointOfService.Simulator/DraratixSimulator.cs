@@ -165,11 +165,11 @@ namespace Draratix.PointOfService
         {
             int i;
             string[] strUnits = str.Split(';');
-            string[] strData = strUnits[0].Split(',');
+            string[] strData = strUnits[0].Length != 0 ? strUnits[0].Split(',') : new string[0];
             int[] coinArray = new int[strData.Length];
             for (i = 0; i < strData.Length; i++)
                 coinArray[i] = Int32.Parse(strData[i]);
-            strData = strUnits[1].Split(',');
+            strData = (strUnits.Length > 1 && strUnits[1].Length != 0) ? strUnits[1].Split(',') : new string[0];
             int[] billArray = new int[strData.Length];
             for (i = 0; i < strData.Length; i++)
                 billArray[i] = Int32.Parse(strData[i]);
