@@ -1055,19 +1055,19 @@ namespace Draratix.PointOfService
         public override void ResetStatistics(StatisticCategories statistics)
         {
             string sStat = "";
-            switch ((int)statistics)
+            switch (statistics)
             {
-                case (int)StatisticCategories.All:
+                case StatisticCategories.All:
                 {
                     sStat = "";
                 }
                 break;
-                case (int)StatisticCategories.Manufacturer:
+                case StatisticCategories.Manufacturer:
                 {
                     sStat = "M_";
                 }
                 break;
-                case (int)StatisticCategories.Upos:
+                case StatisticCategories.Upos:
                 {
                     sStat = "U_";
                 }
@@ -1119,19 +1119,19 @@ namespace Draratix.PointOfService
         public override string RetrieveStatistics(StatisticCategories statistics)
         {
             string sStat = "";
-            switch ((int)statistics)
+            switch (statistics)
             {
-                case (int)StatisticCategories.All:
+                case StatisticCategories.All:
                 {
                     sStat = "";
                 }
                 break;
-                case (int)StatisticCategories.Manufacturer:
+                case StatisticCategories.Manufacturer:
                 {
                     sStat = "M_";
                 }
                 break;
-                case (int)StatisticCategories.Upos:
+                case StatisticCategories.Upos:
                 {
                     sStat = "U_";
                 }
@@ -1212,19 +1212,19 @@ namespace Draratix.PointOfService
         {
             string sStat = "";
 
-            switch ((int)statistics)
+            switch (statistics)
             {
-                case (int)StatisticCategories.All:
+                case StatisticCategories.All:
                 {
                     sStat = "=" + value.ToString();
                 }
                 break;
-                case (int)StatisticCategories.Manufacturer:
+                case StatisticCategories.Manufacturer:
                 {
                     sStat = "M_=" + value.ToString();
                 }
                 break;
-                case (int)StatisticCategories.Upos:
+                case StatisticCategories.Upos:
                 {
                     sStat = "U_=" + value.ToString();
                 }
