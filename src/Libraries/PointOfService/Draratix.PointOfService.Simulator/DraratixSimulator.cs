@@ -152,8 +152,7 @@ namespace Draratix.PointOfService
         /// <returns>The resulting array of strings</returns>
         private string[] StringToArString(string str)
         {
-            string[] ars = str.Split(';');
-            return ars;
+            return str.Split(';');
         }
 
         /// <summary>
@@ -304,13 +303,11 @@ namespace Draratix.PointOfService
         /// <returns>The resulting ServiceIndex object</returns>
         private ServiceIndex IntToServiceIndex(uint ui)
         {
-            ServiceIndex si = new ServiceIndex(
+            return new ServiceIndex(
                 (int)(ui                                                               & 0x000000ff),
                 (int)((ui  & 0x0000ff00) / 0x100),
                 (int)((ui  & 0x00ff0000) / 0x10000),
                 (int)((ui  & 0xff000000) / 0x1000000));
-
-            return si;
         }
 
         #endregion 
@@ -694,8 +691,7 @@ namespace Draratix.PointOfService
             string cc = null;
             bool discrepancy = false;
             ThrowIfError((ErrorCode)occ.ReadCashCounts(ref cc, ref discrepancy));
-            CashCount[] ccounts = StringToArCashCount(cc);
-            return new CashCounts(ccounts, discrepancy);
+            return new CashCounts(StringToArCashCount(cc), discrepancy);
         }
         #endregion
 
