@@ -206,16 +206,16 @@ namespace Draratix.PointOfService
 
             CashCount[] cc = new CashCount[coinLen + billLen];
             int index = 0;
-            for (int i2 = 0; i2 < coinLen; i2++)
+            for (int i = 0; i < coinLen; i++)
             {
-                strCCs = coinItems[i2].Split(':');
+                strCCs = coinItems[i].Split(':');
                 cc[index] = new CashCount(CashCountType.Coin, Int32.Parse(strCCs[0]), Int32.Parse(strCCs[1]));
                 index++;
             }
-            for (int i2 = 0; i2 < billLen; i2++)
+            for (int i = 0; i < billLen; i++)
             {
-                strCCs = billItems[i2].Split(':');
-                if (billItems[i2] == cSTACKERCOLLECTED_STRINGOPOS)
+                strCCs = billItems[i].Split(':');
+                if (billItems[i] == cSTACKERCOLLECTED_STRINGOPOS)
                     cc[index] = new CashCount(CashCountType.Bill, cSTACKERCOLLECTED_BILLVALUE, 0);
                 else
                     cc[index] = new CashCount(CashCountType.Bill, Int32.Parse(strCCs[0]), Int32.Parse(strCCs[1]));
@@ -1167,9 +1167,9 @@ namespace Draratix.PointOfService
         /// <param name="value">The value for the statistic.</param>
         public override void UpdateStatistic(string name, object value)
         {
-            string sstat = name + "=" + value.ToString();
+            string sStat = name + "=" + value.ToString();
             MustBeEnabled();
-            ThrowIfError((ErrorCode)occ.UpdateStatistics(sstat));
+            ThrowIfError((ErrorCode)occ.UpdateStatistics(sStat));
         }
 
         /// <summary>
