@@ -176,7 +176,7 @@ namespace Draratix.PointOfService
         }
 
         /// <summary>
-        /// Converts a comma delimited String to an array of CashCount objectss
+        /// Converts a comma delimited String to an array of CashCount objects
         /// </summary>
         /// <param name="str">The source string, delimited by ',' (Ex. 50:1,30:2, ... or 50:1,STACKER:COLLECTED,30:2 , ...)</param>
         /// <returns>The destination CashCount array</returns>
@@ -935,7 +935,7 @@ namespace Draratix.PointOfService
         /// <summary>
         /// Claims exclusive-use of the device.
         /// </summary>
-        /// <param name="timeout">The timeout value in milliseconds. If specifed timeout is zero, no wait occurs. If specified the timeout is LockUtility.Infinite, wait forever.</param>
+        /// <param name="timeout">The timeout value in milliseconds. If specified timeout is zero, no wait occurs. If specified the timeout is LockUtility.Infinite, wait forever.</param>
         public override void Claim(int timeout)
         {
             MustBeOpened();
